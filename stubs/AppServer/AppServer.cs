@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.ServiceModel;
-using System.ServiceModel.Description;
 using System.Threading;
 using Mono.Data.Sqlite;
 using KactusDiscovery;
