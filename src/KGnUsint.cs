@@ -323,12 +323,15 @@ namespace KGnUsintBD
 
         #region IKGnUsint Members
         /// <summary>
-        /// Every call replaces the channel. The old channel is not closed here.
+        /// Every call replaces the channel. The old channel is aborted first, so its connection is
+        /// released even when it is already broken.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+                ((System.ServiceModel.IClientChannel)(com)).Abort();
             // The channel comes from ServiceWrapper, built from these two values.
             com = new ServiceWrapper<ServiceReference.IKGnUsintWCF>(valueA, valueB).Channel;
         }
