@@ -13,7 +13,7 @@ namespace KGnUsintBD
     {
         /// <summary>
         /// Must be called before any other member, because it creates the channel that all of them
-        /// use.
+        /// use: valueA is the app server's address (host:port) and valueB the service's name.
         /// </summary>
         void Set_Appserver(string valueA, string valueB);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);

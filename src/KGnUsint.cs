@@ -298,8 +298,8 @@ namespace KGnUsintBD
         /// </summary>
         object g_data_in, g_data_out;
         string g_Txterror;
-        string g_valueA;
-        string g_valueB;
+        string g_ServerAddress;
+        string g_ServiceName;
 
         public KGnUsint()
         {
@@ -313,7 +313,7 @@ namespace KGnUsintBD
         /// </summary>
         void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_ServerAddress, g_ServiceName);
             // A failure to connect during this login returns 0 from ProgramLogin, so it does not
             // throw here; the call that follows fails on its own.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
@@ -328,8 +328,8 @@ namespace KGnUsintBD
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_ServerAddress = valueA;
+            g_ServiceName = valueB;
             if (com != null)
                 ((System.ServiceModel.IClientChannel)(com)).Abort();
             // The channel comes from ServiceWrapper, built from these two values.
