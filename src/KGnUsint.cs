@@ -163,16 +163,16 @@ namespace KGnUsintBD
             catch (System.ServiceModel.CommunicationException)
             {
                 // Only communication failures are retried; a timeout is reported with the
-                // inactivity text stored in Message.
+                // inactivity text.
                 InicializaServer();
 
                 return com.AS_DataRequest(ProviderName, DataInArreglo);
             }
             catch (System.TimeoutException ErrorClient)
             {
-                // The text added after the type name is the fixed Message field, not the text of
-                // the exception.
-                throw new System.Runtime.InteropServices.COMException(ErrorClient.GetType().FullName + Message);
+                // The text added after the type name is the fixed inactivity message, not the text
+                // of the exception.
+                throw new System.Runtime.InteropServices.COMException(ErrorClient.GetType().FullName + InactivityMessage);
             }
             catch (System.Exception ErrorClient)
             {
@@ -198,7 +198,7 @@ namespace KGnUsintBD
             }
             catch (System.TimeoutException ErrorClient)
             {
-                throw new System.Runtime.InteropServices.COMException(ErrorClient.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ErrorClient.GetType().FullName + InactivityMessage);
             }
             catch (System.Exception ErrorClient)
             {
@@ -224,7 +224,7 @@ namespace KGnUsintBD
             }
             catch (System.TimeoutException ErrorClient)
             {
-                throw new System.Runtime.InteropServices.COMException(ErrorClient.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ErrorClient.GetType().FullName + InactivityMessage);
             }
             catch (System.Exception ErrorClient)
             {
@@ -250,7 +250,7 @@ namespace KGnUsintBD
             }
             catch (System.TimeoutException ErrorClient)
             {
-                throw new System.Runtime.InteropServices.COMException(ErrorClient.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ErrorClient.GetType().FullName + InactivityMessage);
             }
             catch (System.Exception ErrorClient)
             {
@@ -276,7 +276,7 @@ namespace KGnUsintBD
             }
             catch (System.TimeoutException ErrorClient)
             {
-                throw new System.Runtime.InteropServices.COMException(ErrorClient.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ErrorClient.GetType().FullName + InactivityMessage);
             }
             catch (System.Exception ErrorClient)
             {
@@ -290,7 +290,7 @@ namespace KGnUsintBD
         /// Text added to timeout and communication errors; it tells the user to sign in again
         /// because the idle time has run out.
         /// </summary>
-        string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        string InactivityMessage = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         /// <summary>
         /// Login input and the Set_Appserver arguments are kept so InicializaServer can rebuild the
@@ -403,11 +403,11 @@ namespace KGnUsintBD
             {
                 // Generic never reconnects; both kinds of channel failure are reported with the
                 // inactivity text.
-                throw new System.Runtime.InteropServices.COMException(ErrorClient.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ErrorClient.GetType().FullName + InactivityMessage);
             }
             catch (System.TimeoutException ErrorClient)
             {
-                throw new System.Runtime.InteropServices.COMException(ErrorClient.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ErrorClient.GetType().FullName + InactivityMessage);
             }
             catch (System.Exception ErrorClient)
             {
@@ -429,11 +429,11 @@ namespace KGnUsintBD
             {
                 // The methods from here to AsignaEmpresa put two spaces between the type name and
                 // the text, and never retry.
-                throw new System.Runtime.InteropServices.COMException(ErrorClient.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ErrorClient.GetType().FullName + "  " + InactivityMessage);
             }
             catch (System.TimeoutException ErrorClient)
             {
-                throw new System.Runtime.InteropServices.COMException(ErrorClient.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ErrorClient.GetType().FullName + "  " + InactivityMessage);
             }
             catch (System.Exception ErrorClient)
             {
@@ -453,11 +453,11 @@ namespace KGnUsintBD
             }
             catch (System.ServiceModel.CommunicationException ErrorClient)
             {
-                throw new System.Runtime.InteropServices.COMException(ErrorClient.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ErrorClient.GetType().FullName + "  " + InactivityMessage);
             }
             catch (System.TimeoutException ErrorClient)
             {
-                throw new System.Runtime.InteropServices.COMException(ErrorClient.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ErrorClient.GetType().FullName + "  " + InactivityMessage);
             }
             catch (System.Exception ErrorClient)
             {
@@ -480,11 +480,11 @@ namespace KGnUsintBD
             }
             catch (System.ServiceModel.CommunicationException ErrorClient)
             {
-                throw new System.Runtime.InteropServices.COMException(ErrorClient.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ErrorClient.GetType().FullName + "  " + InactivityMessage);
             }
             catch (System.TimeoutException ErrorClient)
             {
-                throw new System.Runtime.InteropServices.COMException(ErrorClient.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ErrorClient.GetType().FullName + "  " + InactivityMessage);
             }
             catch (System.Exception ErrorClient)
             {
@@ -505,11 +505,11 @@ namespace KGnUsintBD
             }
             catch (System.ServiceModel.CommunicationException ErrorClient)
             {
-                throw new System.Runtime.InteropServices.COMException(ErrorClient.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ErrorClient.GetType().FullName + "  " + InactivityMessage);
             }
             catch (System.TimeoutException ErrorClient)
             {
-                throw new System.Runtime.InteropServices.COMException(ErrorClient.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ErrorClient.GetType().FullName + "  " + InactivityMessage);
             }
             catch (System.Exception ErrorClient)
             {
@@ -530,11 +530,11 @@ namespace KGnUsintBD
             }
             catch (System.ServiceModel.CommunicationException ErrorClient)
             {
-                throw new System.Runtime.InteropServices.COMException(ErrorClient.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ErrorClient.GetType().FullName + "  " + InactivityMessage);
             }
             catch (System.TimeoutException ErrorClient)
             {
-                throw new System.Runtime.InteropServices.COMException(ErrorClient.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ErrorClient.GetType().FullName + "  " + InactivityMessage);
             }
             catch (System.Exception ErrorClient)
             {
