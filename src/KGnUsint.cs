@@ -345,9 +345,8 @@ namespace KGnUsintBD
                 g_data_in = p_data_in;
                 // p_data_in must be an object[]; any other type ends in the general catch as a
                 // COMException.
-                object[] DataInArreglo = (object[])p_data_in;
                 object[] DataOutArreglo;
-                int intRet = com.ProgramLogin(DataInArreglo, out DataOutArreglo, out p_txtError);
+                int intRet = com.ProgramLogin((object[])p_data_in, out DataOutArreglo, out p_txtError);
                 p_data_out = DataOutArreglo;
                 return intRet;
             }
@@ -469,9 +468,8 @@ namespace KGnUsintBD
         {
             try
             {
-                object[] DataInArreglo = (object[])pArrPrograma;
                 object[] DataOutArreglo;
-                com.BuscarPathProgramaArreglo(DataInArreglo, pStParams, pStTipUsua, pStCodUsua, out DataOutArreglo);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out DataOutArreglo);
                 pDataOUT = DataOutArreglo;
             }
             catch (System.ServiceModel.FaultException ErrorClient)
@@ -496,8 +494,7 @@ namespace KGnUsintBD
         {
             try
             {
-                object[] DataInArreglo = (object[])pDataIN;
-                return com.GenerarRMT(DataInArreglo);
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException ErrorClient)
             {
@@ -521,8 +518,7 @@ namespace KGnUsintBD
         {
             try
             {
-                object[] DataInArreglo = (object[])pDataIN;
-                com.AsignaEmpresa(DataInArreglo);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException ErrorClient)
             {
@@ -603,12 +599,12 @@ namespace KGnUsintBD
         /// </summary>
         public void Dispose()
         {
-            if ((com != null))
+            if (com != null)
             {
                 if (((System.ServiceModel.IClientChannel)(com)).State == System.ServiceModel.CommunicationState.Faulted)
                     ((System.ServiceModel.IClientChannel)(com)).Abort();
                 else
-                    ((System.ServiceModel.ICommunicationObject)(System.ServiceModel.IClientChannel)(com)).Close();
+                    ((System.ServiceModel.IClientChannel)(com)).Close();
             }
         }
 
