@@ -9,7 +9,7 @@ namespace KGnUsintBD
     /// </summary>
     [ComVisible(true)]
     [Guid("F4AFE083-ADB8-496C-A725-12D85319AF04")]
-    public interface IKGnUsint  // define interface
+    public interface IKGnUsint
     {
         /// <summary>
         /// Must be called before any other member, because it creates the channel that all of them
